@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using easyHeartRate;
+using Microsoft.Phone.Shell;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace easyHeartRate.Tests
+{
+    // Each test runs the app as Main does: the shell with the App, commands in, screens out.
+    public class AppTests
+    {
+        static AppTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "easyHeartRate.Tests"));
+        }
+
+        public AppTests()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                foreach (string file in store.GetFileNames())
+                {
+                    store.DeleteFile(file);
+                }
+            }
+            Environment.SetEnvironmentVariable("CAMERA_FRAMES", null);
+        }
+
+        static string Run(params string[] commands)
+        {
+            var output = new StringWriter();
+            PhoneShell.Run(new App(), new StringReader(string.Join("\n", commands)), output);
+            return output.ToString();
+        }
+
+        static string[] Screens(string output)
+        {
+            return output.Split("== ", StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        [Fact]
+        public void StartShowsMeasureItemAndPivotHidesAppBarOnZones()
+        {
+            string[] screens = Screens(Run("select pivotController 1", "select pivotController 0"));
+            Assert.Equal(new[] { "MainPage ==", "easyHeartRate: <measure> zones", "[previewImage]", "0", "elapsed time: 0(s)", "[btnStart]", "appbar: save | history | share | settings" },
+                screens[0].Trim().Split(Environment.NewLine));
+            Assert.Contains("easyHeartRate: measure <zones>", screens[1]);
+            Assert.DoesNotContain("appbar", screens[1]);
+            Assert.Contains("appbar: save", screens[2]);
+        }
+
+        [Fact]
+        public void ZonesFollowAgeGenderAndRestingRateAndSurviveRestart()
+        {
+            string[] screens = Screens(Run("select pivotController 1", "type txtAge 30", "type txtHR 60", "tap male", "tap female", "tap male"));
+            Assert.Contains("50%\n124\n60%\n136\n70%\n149\n80%\n162\n90%\n175\n100%\n188", screens[3].Replace(Environment.NewLine, "\n"));
+            Assert.Contains("50%\n138\n60%\n154\n70%\n169\n80%\n185\n90%\n201\n100%\n217", screens[4].Replace(Environment.NewLine, "\n"));
+            Assert.Contains("50%\n124", screens[5].Replace(Environment.NewLine, "\n"));
+
+            screens = Screens(Run("select pivotController 1", "type txtAge 200"));
+            Assert.Contains("txtAge: [30]", screens[1]);
+            Assert.Contains("txtHR: [60]", screens[1]);
+            Assert.Contains("(o) male", screens[1]);
+            Assert.Contains("100%" + Environment.NewLine + "217", screens[1]);
+            Assert.Contains("txtAge: [30]", screens[2]);
+        }
+
+        [Fact]
+        public void TipExplainsRestingHeartRate()
+        {
+            string output = Run("select pivotController 1", "tap imgTip");
+            Assert.Contains("message easyHeartRate: The resting heart rate is a person's heart rate when they are at rest", output);
+        }
+    }
+}
