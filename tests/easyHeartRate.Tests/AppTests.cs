@@ -75,5 +75,42 @@ namespace easyHeartRate.Tests
             string output = Run("select pivotController 1", "tap imgTip");
             Assert.Contains("message easyHeartRate: The resting heart rate is a person's heart rate when they are at rest", output);
         }
+
+        [Fact]
+        public void MeasuresHeartRateOfFingerOnLens()
+        {
+            string frames = Path.Combine(Path.GetTempPath(), "easyHeartRate.frames75.txt");
+            File.WriteAllLines(frames, Enumerable.Range(0, 24).Select(i => (int)Math.Round(200 + 20 * Math.Sin(2 * Math.PI * i / 24)) + " 30 30"));
+            string[] screens = Screens(Run("tap btnStart", "wait 3", "tap btnStop"));
+            Assert.Contains("[btnStop]", screens[1]);
+            Assert.Contains("[CameraVisualizer]", screens[1]);
+            Assert.Contains("0" + Environment.NewLine + "elapsed time: 0(s)", screens[2]);
+            Assert.DoesNotContain("detecting pulse", screens[2]);
+            Assert.Contains("[btnStart]", screens[3]);
+
+            Environment.SetEnvironmentVariable("CAMERA_FRAMES", frames);
+            string output = Run(new[] { "tap btnStart" }.Concat(Enumerable.Repeat("wait 1", 30)).ToArray());
+            int detecting = output.IndexOf("detecting pulse" + Environment.NewLine + "(.)");
+            int countdown = output.IndexOf("detecting pulse" + Environment.NewLine + "(8)");
+            int measuring = output.IndexOf("measuring" + Environment.NewLine + "(5)");
+            int average = output.IndexOf("average heart rate");
+            Assert.True(detecting > 0 && countdown > detecting && measuring > countdown && average > measuring, output);
+            string[] last = Screens(output).Last().Split(Environment.NewLine);
+            Assert.InRange(int.Parse(last[4]), 72, 78);
+            Assert.StartsWith("elapsed time: 2", last[5]);
+        }
+
+        [Fact]
+        public void TrialEndsAfterSixteenStartsAndOffersFullVersion()
+        {
+            string output = Run(Enumerable.Repeat(new[] { "tap btnStart", "tap btnStop" }, 16).SelectMany(tap => tap).ToArray());
+            Assert.DoesNotContain("trial version", output);
+            output = Run("tap btnStart", "cancel", "tap btnStart", "ok");
+            string expired = "message easyHeartRate: The trial version has been expired. Do you want to get the full version? [ok/cancel]";
+            Assert.Equal(3, output.Split(expired).Length);
+            Assert.Single(output.Split("marketplace: the app's page opened").Skip(1));
+            Assert.True(output.IndexOf("marketplace") > output.LastIndexOf(expired));
+            Assert.DoesNotContain("[btnStop]", output);
+        }
     }
 }
