@@ -112,5 +112,32 @@ namespace easyHeartRate.Tests
             Assert.True(output.IndexOf("marketplace") > output.LastIndexOf(expired));
             Assert.DoesNotContain("[btnStop]", output);
         }
+    
+        [Fact]
+        public void SavesMeasurementWithOrWithoutDescriptionAndCancelWritesNothing()
+        {
+            string[] screens = Screens(Run("appbar save", "type txtDesc after a run", "tap Save", "appbar save", "tap Save", "appbar save", "tap Cancel"));
+            Assert.Contains("-- prompt  --" + Environment.NewLine + "average heart rate" + Environment.NewLine + "txtAHR: [0]", screens[1]);
+            Assert.DoesNotContain("-- prompt", screens[3]);
+            Assert.DoesNotContain("-- prompt", screens[7]);
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var reader = new StreamReader(store.OpenFile("history.txt", FileMode.Open)))
+            {
+                string[] lines = reader.ReadToEnd().Trim().Split(Environment.NewLine);
+                Assert.Equal(2, lines.Length);
+                Assert.Matches(@"^\S+ \S+ - 0 - after a run$", lines[0]);
+                Assert.Matches(@"^\S+ \S+ - 0 - No description$", lines[1]);
+            }
+        }
+
+        [Fact]
+        public void HistoryListsSavedMeasurementsAndBackReturns()
+        {
+            Run("appbar save", "type txtDesc morning", "tap Save");
+            string[] screens = Screens(Run("appbar save", "type txtDesc evening", "tap Save", "appbar history", "back"));
+            Assert.StartsWith("HistoryPage ==", screens[4]);
+            Assert.Matches(@"- .* - 0 - morning\r?\n- .* - 0 - evening", screens[4]);
+            Assert.StartsWith("MainPage ==", screens[5]);
+        }
     }
 }
