@@ -42,6 +42,14 @@ namespace easyHeartRate.Tests
             return output.Split("== ", StringSplitOptions.RemoveEmptyEntries);
         }
 
+        // A finger on the lens at 75 beats a minute: 24 frames a beat, red rising and falling by 20.
+        static string Frames75()
+        {
+            string frames = Path.Combine(Path.GetTempPath(), "easyHeartRate.frames75.txt");
+            File.WriteAllLines(frames, Enumerable.Range(0, 24).Select(i => (int)Math.Round(200 + 20 * Math.Sin(2 * Math.PI * i / 24)) + " 30 30"));
+            return frames;
+        }
+
         [Fact]
         public void StartShowsMeasureItemAndPivotHidesAppBarOnZones()
         {
@@ -79,8 +87,6 @@ namespace easyHeartRate.Tests
         [Fact]
         public void MeasuresHeartRateOfFingerOnLens()
         {
-            string frames = Path.Combine(Path.GetTempPath(), "easyHeartRate.frames75.txt");
-            File.WriteAllLines(frames, Enumerable.Range(0, 24).Select(i => (int)Math.Round(200 + 20 * Math.Sin(2 * Math.PI * i / 24)) + " 30 30"));
             string[] screens = Screens(Run("tap btnStart", "wait 3", "tap btnStop"));
             Assert.Contains("[btnStop]", screens[1]);
             Assert.Contains("[CameraVisualizer]", screens[1]);
@@ -88,7 +94,7 @@ namespace easyHeartRate.Tests
             Assert.DoesNotContain("detecting pulse", screens[2]);
             Assert.Contains("[btnStart]", screens[3]);
 
-            Environment.SetEnvironmentVariable("CAMERA_FRAMES", frames);
+            Environment.SetEnvironmentVariable("CAMERA_FRAMES", Frames75());
             string output = Run(new[] { "tap btnStart" }.Concat(Enumerable.Repeat("wait 1", 30)).ToArray());
             int detecting = output.IndexOf("detecting pulse" + Environment.NewLine + "(.)");
             int countdown = output.IndexOf("detecting pulse" + Environment.NewLine + "(8)");
@@ -138,6 +144,23 @@ namespace easyHeartRate.Tests
             Assert.StartsWith("HistoryPage ==", screens[4]);
             Assert.Matches(@"- .* - 0 - morning\r?\n- .* - 0 - evening", screens[4]);
             Assert.StartsWith("MainPage ==", screens[5]);
+        }
+    
+        [Fact]
+        public void ChosenModeIsKeptAndTimesTheMeasurement()
+        {
+            string[] screens = Screens(Run("appbar settings", "tap speedy", "back", "appbar settings"));
+            Assert.Contains("( ) speedy" + Environment.NewLine + "(o) balanced", screens[1]);
+            Assert.Contains("(o) speedy" + Environment.NewLine + "( ) balanced" + Environment.NewLine + "( ) accurate", screens[2]);
+            Assert.StartsWith("MainPage ==", screens[3]);
+            Assert.Contains("(o) speedy", screens[4]);
+
+            Environment.SetEnvironmentVariable("CAMERA_FRAMES", Frames75());
+            string output = Run(new[] { "appbar settings", "back", "tap btnStart" }.Concat(Enumerable.Repeat("wait 1", 25)).ToArray());
+            Assert.Contains("(o) speedy", Screens(output)[1]);
+            Assert.Matches(@"detecting pulse\r?\n\(5\)", output);
+            Assert.DoesNotContain("(8)", output);
+            Assert.Matches(@"measuring \(0\)(?:(?!\(\d\)).)*average heart rate", output.Replace(Environment.NewLine, " "));
         }
     }
 }
