@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using easyHeartRate;
+using Facebook;
 using Microsoft.Phone.Shell;
 using Xunit;
 
@@ -161,6 +164,24 @@ namespace easyHeartRate.Tests
             Assert.Matches(@"detecting pulse\r?\n\(5\)", output);
             Assert.DoesNotContain("(8)", output);
             Assert.Matches(@"measuring \(0\)(?:(?!\(\d\)).)*average heart rate", output.Replace(Environment.NewLine, " "));
+        }
+    
+        [Fact]
+        public void SharesHeartRateOnFacebookAndGoesBack()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var facebook = new FeedServer(port);
+            facebook.Start();
+            Environment.SetEnvironmentVariable("PHONE_WEB", "http://127.0.0.1:" + port);
+
+            string[] screens = Screens(Run("appbar share", "wait 2"));
+            Assert.StartsWith("FacebookAuthPage ==", screens[1]);
+            Assert.Contains("message easyHeartRate: Your heart rate has been shared on Facebook.", screens[1]);
+            Assert.StartsWith("MainPage ==", screens[2]);
+            Assert.Matches(@"^My heart rate is 0bpm at \S+ \S+$", Assert.Single(facebook.Posts));
         }
     }
 }
