@@ -121,7 +121,7 @@ namespace easyHeartRate.Tests
             Assert.True(output.IndexOf("marketplace") > output.LastIndexOf(expired));
             Assert.DoesNotContain("[btnStop]", output);
         }
-    
+
         [Fact]
         public void SavesMeasurementWithOrWithoutDescriptionAndCancelWritesNothing()
         {
@@ -148,7 +148,7 @@ namespace easyHeartRate.Tests
             Assert.Matches(@"- .* - 0 - morning\r?\n- .* - 0 - evening", screens[4]);
             Assert.StartsWith("MainPage ==", screens[5]);
         }
-    
+
         [Fact]
         public void ChosenModeIsKeptAndTimesTheMeasurement()
         {
@@ -165,7 +165,7 @@ namespace easyHeartRate.Tests
             Assert.DoesNotContain("(8)", output);
             Assert.Matches(@"measuring \(0\)(?:(?!\(\d\)).)*average heart rate", output.Replace(Environment.NewLine, " "));
         }
-    
+
         [Fact]
         public void SharesHeartRateOnFacebookAndGoesBack()
         {
