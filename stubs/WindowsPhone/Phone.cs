@@ -212,12 +212,19 @@ namespace System.IO.IsolatedStorage
     public class IsolatedStorageSettings
     {
         const string File = "__ApplicationSettings";
+        static readonly object sync = new object();
         static IsolatedStorageSettings settings;
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
         public static IsolatedStorageSettings ApplicationSettings
         {
-            get { return settings ?? (settings = new IsolatedStorageSettings()); }
+            get
+            {
+                lock (sync)
+                {
+                    return settings ?? (settings = new IsolatedStorageSettings());
+                }
+            }
         }
 
         IsolatedStorageSettings()
@@ -246,7 +253,7 @@ namespace System.IO.IsolatedStorage
 
         public bool Contains(string key)
         {
-            lock (values)
+            lock (sync)
             {
                 return values.ContainsKey(key);
             }
@@ -256,14 +263,14 @@ namespace System.IO.IsolatedStorage
         {
             get
             {
-                lock (values)
+                lock (sync)
                 {
                     return values[key];
                 }
             }
             set
             {
-                lock (values)
+                lock (sync)
                 {
                     values[key] = value;
                     using (var store = IsolatedStorageFile.GetUserStoreForApplication())

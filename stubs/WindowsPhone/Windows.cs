@@ -308,7 +308,7 @@ namespace System.Windows.Threading
             {
                 if (Running.Contains(timer) && DateTime.UtcNow >= timer.due)
                 {
-                    timer.due += timer.Interval;
+                    timer.due = DateTime.UtcNow + timer.Interval;
                     timer.Tick?.Invoke(timer, EventArgs.Empty);
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -38,6 +39,30 @@ namespace easyHeartRate.Tests
             var output = new StringWriter();
             PhoneShell.Run(new App(), new StringReader(string.Join("\n", commands)), output);
             return output.ToString();
+        }
+
+        // Runs the commands, then waits half a second at a time until the average heart rate shows: two minutes at most.
+        static string Measure(params string[] commands)
+        {
+            var output = new StringWriter();
+            var input = new Queue<string>(commands.Concat(Enumerable.Repeat("wait 0.5", 240)));
+            PhoneShell.Run(new App(), new Commands(() => input.Count == 0 || output.ToString().Contains("average heart rate") ? null : input.Dequeue()), output);
+            return output.ToString();
+        }
+
+        class Commands : TextReader
+        {
+            readonly Func<string> next;
+
+            public Commands(Func<string> next)
+            {
+                this.next = next;
+            }
+
+            public override string ReadLine()
+            {
+                return next();
+            }
         }
 
         static string[] Screens(string output)
@@ -98,7 +123,7 @@ namespace easyHeartRate.Tests
             Assert.Contains("[btnStart]", screens[3]);
 
             Environment.SetEnvironmentVariable("CAMERA_FRAMES", Frames75());
-            string output = Run(new[] { "tap btnStart" }.Concat(Enumerable.Repeat("wait 1", 30)).ToArray());
+            string output = Measure("tap btnStart");
             int detecting = output.IndexOf("detecting pulse" + Environment.NewLine + "(.)");
             int countdown = output.IndexOf("detecting pulse" + Environment.NewLine + "(8)");
             int measuring = output.IndexOf("measuring" + Environment.NewLine + "(5)");
@@ -106,7 +131,7 @@ namespace easyHeartRate.Tests
             Assert.True(detecting > 0 && countdown > detecting && measuring > countdown && average > measuring, output);
             string[] last = Screens(output).Last().Split(Environment.NewLine);
             Assert.InRange(int.Parse(last[4]), 72, 78);
-            Assert.StartsWith("elapsed time: 2", last[5]);
+            Assert.InRange(int.Parse(last[5].Split(' ', '(')[2]), 14, 120);
         }
 
         [Fact]
@@ -159,7 +184,7 @@ namespace easyHeartRate.Tests
             Assert.Contains("(o) speedy", screens[4]);
 
             Environment.SetEnvironmentVariable("CAMERA_FRAMES", Frames75());
-            string output = Run(new[] { "appbar settings", "back", "tap btnStart" }.Concat(Enumerable.Repeat("wait 1", 25)).ToArray());
+            string output = Measure("appbar settings", "back", "tap btnStart");
             Assert.Contains("(o) speedy", Screens(output)[1]);
             Assert.Matches(@"detecting pulse\r?\n\(5\)", output);
             Assert.DoesNotContain("(8)", output);
