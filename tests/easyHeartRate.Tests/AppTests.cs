@@ -132,6 +132,9 @@ namespace easyHeartRate.Tests
             string[] last = Screens(output).Last().Split(Environment.NewLine);
             Assert.InRange(int.Parse(last[4]), 72, 78);
             Assert.InRange(int.Parse(last[5].Split(' ', '(')[2]), 14, 120);
+
+            // The camera runs on for some 1200 frames, and the app stays up until stopped.
+            Assert.Contains("[btnStart]", Screens(Run("tap btnStart", "wait 40", "tap btnStop")).Last());
         }
 
         [Fact]

@@ -480,7 +480,7 @@ namespace easyHeartRate
         {
             try
             {
-                if (objVideoCamera != null)
+                while (objVideoCamera != null)
                 {
                     MethodInfo getFrameMethod = typeVideoCamera.GetMethod("GetCurrentFrame");
                     getFrameMethod.Invoke(objVideoCamera, new object[] { wb });
@@ -543,9 +543,9 @@ namespace easyHeartRate
                         avgBeatRate = 0;
                         detectingCompleted = false;
                     }                   
-                    if ((bool)IsolatedStorageSettings.ApplicationSettings["CameraOn"] == true && objVideoCamera != null)
+                    if ((bool)IsolatedStorageSettings.ApplicationSettings["CameraOn"] != true)
                     {
-                        GrabFrame();
+                        break;
                     }
                 }
             }
