@@ -400,7 +400,7 @@ namespace easyHeartRate
 
                 for (int i = 0; i < rowCount; i++)
                 {
-                    rowStart[i] = ((480 - rowCount) / 2 + i) * 640 + (640 - rowCount) / 2;
+                    rowStart[i] = ((height - rowCount) / 2 + i) * width + (width - rowCount) / 2;
                     rowStop[i] = rowStart[i] + rowCount - 1;
                 }
 
