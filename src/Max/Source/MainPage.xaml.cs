@@ -491,9 +491,9 @@ namespace easyHeartRate
                         for (long x = rowStart[i]; x < rowStop[i]; x++)
                         {
                             int p = wb.Pixels[x];
-                            Rsum += (p & 16711680) >> 16;
-                            Gsum += (p & 65280) >> 8;
-                            Bsum += (p & 255);
+                            Rsum += (p & 0xFF0000) >> 16;
+                            Gsum += (p & 0xFF00) >> 8;
+                            Bsum += (p & 0xFF);
                         }
                     }
 
