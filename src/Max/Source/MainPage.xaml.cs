@@ -28,7 +28,7 @@ namespace easyHeartRate
 
         static EventInfo eventInitialized = null;
         static Object objVideoCamera = null;
-        static Delegate d = null;
+        static Delegate handlerInitialized = null;
         static Type typeVideoCamera = null;
 
         static Assembly extendedAssembly = null;
@@ -172,20 +172,20 @@ namespace easyHeartRate
                 objVideoCamera = ctorVideoCamera.Invoke(null);
 
                 MethodInfo onCameraInitialized = typeof(MainPage).GetMethod("OnCameraInitialized", BindingFlags.Static | BindingFlags.NonPublic);
-                d = Delegate.CreateDelegate(eventInitialized.EventHandlerType, onCameraInitialized);
+                handlerInitialized = Delegate.CreateDelegate(eventInitialized.EventHandlerType, onCameraInitialized);
 
-                eventInitialized.AddEventHandler(objVideoCamera, d);
+                eventInitialized.AddEventHandler(objVideoCamera, handlerInitialized);
 
                 typeCameraVisualizer = extendedAssembly.GetType("Microsoft.Phone.CameraVisualizer");
-                ctorVideoCamera = typeCameraVisualizer.GetConstructor(Type.EmptyTypes);
+                ConstructorInfo ctorCameraVisualizer = typeCameraVisualizer.GetConstructor(Type.EmptyTypes);
 
-                objVisualizer = ctorVideoCamera.Invoke(null);
+                objVisualizer = ctorCameraVisualizer.Invoke(null);
 
                 panelPreview.Children.Clear();
                 panelPreview.Children.Add((UIElement) objVisualizer);
 
-                onCameraInitialized = typeCameraVisualizer.GetMethod("SetSource");
-                onCameraInitialized.Invoke(objVisualizer, new object[] { objVideoCamera });
+                MethodInfo setSourceMethod = typeCameraVisualizer.GetMethod("SetSource");
+                setSourceMethod.Invoke(objVisualizer, new object[] { objVideoCamera });
             }
             catch
             { }
@@ -451,7 +451,7 @@ namespace easyHeartRate
             {
                 IsolatedStorageSettings.ApplicationSettings["CameraOn"] = true;
 
-                eventInitialized.RemoveEventHandler(objVideoCamera, d);
+                eventInitialized.RemoveEventHandler(objVideoCamera, handlerInitialized);
 
                 PropertyInfo enableFlash = typeVideoCamera.GetProperty("LampEnabled");
                 enableFlash.SetValue(objVideoCamera, true, null);
