@@ -278,12 +278,12 @@ namespace easyHeartRate
 
                     if ((periodDeviation < lastPeriodDeviation) && (!detectingCompleted))
                     {
-                        avgBeatRate = ((double)(validateMax - 1) * 60) / (beatTime[beatCount - 1] - beatTime[beatCount - validateMax]).TotalSeconds;
+                        avgBeatRate = (validateMax - 1) * 60 / (beatTime[beatCount - 1] - beatTime[beatCount - validateMax]).TotalSeconds;
                         lastPeriodDeviation = periodDeviation;
                         usedMark = beatCount - validateMax;
                         if ((string)IsolatedStorageSettings.ApplicationSettings["modes"] == "balanced")
                         {
-                            remainingTime = (int)(1.5 * (double)validateMax);
+                            remainingTime = (int)(1.5 * validateMax);
                         }
                         else
                             if ((string)IsolatedStorageSettings.ApplicationSettings["modes"] == "speedy")
@@ -316,7 +316,7 @@ namespace easyHeartRate
                             txtRemaining.Text = "(" + remainingTime.ToString() + ")";
                             if (detectingCompleted)
                             {
-                                avgBeatRate = ((beatCount - 1 - usedMark)) * 60 / (beatTime[beatCount - 1] - beatTime[usedMark]).TotalSeconds;
+                                avgBeatRate = (beatCount - 1 - usedMark) * 60 / (beatTime[beatCount - 1] - beatTime[usedMark]).TotalSeconds;
                             }
                         }
                         if (remainingTime == 0)
@@ -344,7 +344,7 @@ namespace easyHeartRate
                             {
                                 if (txtStatus.Text != "average heart rate")
                                 {
-                                    avgBeatRate = ((beatCount - 1 - usedMark)) * 60 / (beatTime[beatCount - 1] - beatTime[usedMark]).TotalSeconds;
+                                    avgBeatRate = (beatCount - 1 - usedMark) * 60 / (beatTime[beatCount - 1] - beatTime[usedMark]).TotalSeconds;
                                     txtStatus.Text = "average heart rate";
                                     txtRemaining.Text = "";
                                 }
@@ -358,7 +358,7 @@ namespace easyHeartRate
                     {
                         double curPeriod = (beatTime[beatCount - 1] - beatTime[0]).TotalSeconds;
                         lastPeriodDeviation = 1e9;
-                        avgBeatRate = ((double)(beatCount - 1)) * 60 / curPeriod;
+                        avgBeatRate = (beatCount - 1) * 60 / curPeriod;
                         txtStatus.Text = "detecting pulse";
                         if (txtRemaining.Text == "(.)")
                         {
@@ -656,7 +656,7 @@ namespace easyHeartRate
                 else
                 {
                     bool isMale;
-                    if ((radioMale.IsChecked == true))
+                    if (radioMale.IsChecked == true)
                     {
                         isMale = true;
                     }
@@ -711,7 +711,7 @@ namespace easyHeartRate
                 else
                 {
                     bool isMale;
-                    if ((radioMale.IsChecked == true))
+                    if (radioMale.IsChecked == true)
                     {                        
                         isMale = true;
                     }
@@ -846,7 +846,7 @@ namespace easyHeartRate
                 else
                 {
                     bool isMale;
-                    if ((radioMale.IsChecked == true))
+                    if (radioMale.IsChecked == true)
                     {                        
                         isMale = true;
                     }
@@ -900,7 +900,7 @@ namespace easyHeartRate
                 else
                 {
                     bool isMale;
-                    if ((radioMale.IsChecked == true))
+                    if (radioMale.IsChecked == true)
                     {             
                         isMale = true;
                     }
